@@ -1,0 +1,11 @@
+using Microsoft.UI.Xaml;
+
+namespace TheRevealer;
+
+/// <summary>
+/// Application entry point.
+/// </summary>
+public partial class App : Application
+{
+
+}
