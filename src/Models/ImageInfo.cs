@@ -9,7 +9,7 @@ namespace TheRevealer.Models;
 /// <summary>
 /// Represents an image loaded for comparison with its pixel data and bitmap.
 /// </summary>
-public sealed class ImageInfo
+public sealed partial class ImageInfo
 {
 	/// <summary>File path of the loaded image.</summary>
 	public string FilePath { get; init; } = string.Empty;

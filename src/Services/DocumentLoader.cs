@@ -15,7 +15,7 @@ namespace TheRevealer.Services;
 /// Loads document pages for a file: single files yield one page,
 /// PDFs yield one per page.
 /// </summary>
-public sealed class DocumentLoader : IDisposable
+public sealed partial class DocumentLoader : IDisposable
 {
 	/// <summary>
 	/// Null PDF document means a single-image file with exactly one page.
@@ -34,7 +34,8 @@ public sealed class DocumentLoader : IDisposable
 
 	/// <summary>
 	/// Returns null for any failure to open or decode, so callers only check for null. Non-PDF
-	/// files are decoded once here just to reject unreadable images early.
+	/// files are size-checked and decoded once here just to reject oversized or unreadable images
+	/// early.
 	/// </summary>
 	public static async Task<DocumentLoader?> OpenAsync(string filepath, int maxDim = 4096)
 	{
@@ -49,6 +50,7 @@ public sealed class DocumentLoader : IDisposable
 			}
 			else
 			{
+				ValidateRasterFileSize(filepath);
 				var file = await StorageFile.GetFileFromPathAsync(filepath);
 				using var stream = await file.OpenAsync(FileAccessMode.Read);
 				var bitmap = new BitmapImage();
@@ -176,6 +178,9 @@ public sealed class DocumentLoader : IDisposable
 			Height = height,
 			Bitmap = wb,
 			BitmapImage = bmp2,
+			TotalPages = (int)_pdfDoc.PageCount,
+			CurrentPage = pageIndex,
+			Rendered = true,
 		};
 	}
 
