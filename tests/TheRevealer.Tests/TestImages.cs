@@ -1,4 +1,6 @@
 using SkiaSharp;
+using TheRevealer.Models;
+using TheRevealer.Services;
 
 namespace TheRevealer.Tests;
 
@@ -22,10 +24,41 @@ internal static class TestImages
 		return path;
 	}
 
+	/// <summary>
+	/// Writes a PNG and loads its one page as MainWindow does.
+	/// </summary>
+	public static async Task<ImageInfo> LoadPngAsync(int width, int height, Func<int, int, SKColor> color)
+	{
+		using var doc = await DocumentLoader.OpenAsync(WritePng(width, height, color));
+		return (await doc!.LoadPageAsync(0))!;
+	}
+
+	/// <summary>
+	/// Writes a PDF with one page of each size, in points.
+	/// </summary>
+	public static string WritePdf(params (float Width, float Height)[] pages)
+	{
+		string path = NewPath("document.pdf");
+		using var file = File.Create(path);
+		using var document = SKDocument.CreatePdf(file);
+		foreach (var (width, height) in pages)
+		{
+			document.BeginPage(width, height).Clear(SKColors.SteelBlue);
+			document.EndPage();
+		}
+		document.Close();
+		return path;
+	}
+
 	public static string NewPath(string name)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "TheRevealer.Tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		return Path.Combine(dir, name);
 	}
+
+	/// <summary>
+	/// The BGRA bytes of pixel (x, y) of a <paramref name="width"/>-wide buffer.
+	/// </summary>
+	public static byte[] Pixel(byte[] pixels, int width, int x, int y) => pixels[((y * width + x) * 4)..((y * width + x) * 4 + 4)];
 }
