@@ -474,16 +474,23 @@ public sealed partial class MainWindow : Window
 	{
 		ApplyZoomToImage(SbsImage1, _image1);
 		ApplyZoomToImage(SbsImage2, _image2);
-		// The composed views are sized from image 1, although their bitmaps are the larger of the
-		// two images.
-		ApplyZoomToImage(OverlayImage, _image1);
-		ApplyZoomToImage(DiffImage, _image1);
-		ApplyZoomToImage(SubtractImage, _image1);
+		// The composed views are sized as their bitmaps are, from the larger width and height of
+		// the two images.
+		if (_image1 == null || _image2 == null) return;
+		int width = Math.Max(_image1.Width, _image2.Width);
+		int height = Math.Max(_image1.Height, _image2.Height);
+		ApplyZoomToImage(OverlayImage, width, height);
+		ApplyZoomToImage(DiffImage, width, height);
+		ApplyZoomToImage(SubtractImage, width, height);
 	}
 
 	private void ApplyZoomToImage(Image imageCtrl, ImageInfo? info)
 	{
-		if (info == null) return;
+		if (info != null) ApplyZoomToImage(imageCtrl, info.Width, info.Height);
+	}
+
+	private void ApplyZoomToImage(Image imageCtrl, int width, int height)
+	{
 		// The tolerance catches 1.0 reached by repeated multiply and divide, which may not land
 		// exactly on 1.
 		if (Math.Abs(_zoomLevel - 1.0) < 0.001)
@@ -497,8 +504,8 @@ public sealed partial class MainWindow : Window
 		{
 			imageCtrl.Stretch = Stretch.Fill;
 			// Explicit pixel size with Fill, e.g. an 800x600 image at 1.25 becomes 1000x750.
-			imageCtrl.Width = info.Width * _zoomLevel;
-			imageCtrl.Height = info.Height * _zoomLevel;
+			imageCtrl.Width = width * _zoomLevel;
+			imageCtrl.Height = height * _zoomLevel;
 		}
 	}
 
@@ -592,20 +599,19 @@ public sealed partial class MainWindow : Window
 
 	private void File1Button_Click(object sender, RoutedEventArgs e)
     {
-        if (_image1 != null) OpenInDefaultViewer(_image1.FilePath);
+        if (_doc1 != null) OpenInDefaultViewer(_doc1.FilePath);
     }
 
     private void File2Button_Click(object sender, RoutedEventArgs e)
     {
-        if (_image2 != null) OpenInDefaultViewer(_image2.FilePath);
+        if (_doc2 != null) OpenInDefaultViewer(_doc2.FilePath);
     }
 
     private static void OpenInDefaultViewer(string filepath)
     {
         try
         {
-            // Shell execute opens the file with its associated application; for a PDF page the
-            // stored path carries a page suffix.
+            // Shell execute opens the file with its associated application.
             Process.Start(new ProcessStartInfo(filepath) { UseShellExecute = true });
         }
         catch { }

@@ -18,6 +18,11 @@ public sealed class WriteableBitmap : ImageSource
 
 	public IBuffer PixelBuffer { get; }
 
+	/// <summary>Off screen there is nothing to redraw, so this does nothing.</summary>
+	public void Invalidate()
+	{
+	}
+
 	private sealed class PixelBytes(byte[] bytes) : IBuffer
 	{
 		public uint Length => (uint)bytes.Length;

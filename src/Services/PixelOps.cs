@@ -89,6 +89,8 @@ public static class PixelOps
 			stream.Write(row, 0, row.Length);
 		}
 
+		// Invalidate makes the bitmap redraw with the newly written pixels.
+		result.Invalidate();
 		return result;
 	}
 
@@ -181,6 +183,7 @@ public static class PixelOps
 			stream.Write(row, 0, row.Length);
 		}
 
+		result.Invalidate();
 		return (result, total > 0 ? (double)diff * 100.0 / total : 0.0);
 	}
 
@@ -255,6 +258,7 @@ public static class PixelOps
 			stream.Write(row, 0, row.Length);
 		}
 
+		result.Invalidate();
 		return result;
 	}
 }
