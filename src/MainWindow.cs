@@ -447,157 +447,157 @@ public sealed partial class MainWindow : Window
     // --- Zoom ---
 
     private void ZoomIn_Click(object sender, RoutedEventArgs e)
-	{
-		// Each step scales by 1.25 and is clamped to 10x on the way in and 0.1x on the way out;
-		// two steps in from 1.0 give 1.5625.
-		_zoomLevel = Math.Min(_zoomLevel * 1.25, 10.0);
-		ApplyZoom();
-		UpdateStatus();
-	}
+    {
+        // Each step scales by 1.25 and is clamped to 10x on the way in and 0.1x on the way out;
+        // two steps in from 1.0 give 1.5625.
+        _zoomLevel = Math.Min(_zoomLevel * 1.25, 10.0);
+        ApplyZoom();
+        UpdateStatus();
+    }
 
-	private void ZoomOut_Click(object sender, RoutedEventArgs e)
-	{
-		_zoomLevel = Math.Max(_zoomLevel / 1.25, 0.1);
-		ApplyZoom();
-		UpdateStatus();
-	}
+    private void ZoomOut_Click(object sender, RoutedEventArgs e)
+    {
+        _zoomLevel = Math.Max(_zoomLevel / 1.25, 0.1);
+        ApplyZoom();
+        UpdateStatus();
+    }
 
-	private void ZoomFit_Click(object sender, RoutedEventArgs e)
-	{
-		// A level of exactly 1.0 means fit-to-window, not 100 percent pixel size.
-		_zoomLevel = 1.0;
-		ApplyZoom();
-		UpdateStatus();
-	}
+    private void ZoomFit_Click(object sender, RoutedEventArgs e)
+    {
+        // A level of exactly 1.0 means fit-to-window, not 100 percent pixel size.
+        _zoomLevel = 1.0;
+        ApplyZoom();
+        UpdateStatus();
+    }
 
-	private void ApplyZoom()
-	{
-		ApplyZoomToImage(SbsImage1, _image1);
-		ApplyZoomToImage(SbsImage2, _image2);
-		// The composed views are sized as their bitmaps are, from the larger width and height of
-		// the two images.
-		if (_image1 == null || _image2 == null) return;
-		int width = Math.Max(_image1.Width, _image2.Width);
-		int height = Math.Max(_image1.Height, _image2.Height);
-		ApplyZoomToImage(OverlayImage, width, height);
-		ApplyZoomToImage(DiffImage, width, height);
-		ApplyZoomToImage(SubtractImage, width, height);
-	}
+    private void ApplyZoom()
+    {
+        ApplyZoomToImage(SbsImage1, _image1);
+        ApplyZoomToImage(SbsImage2, _image2);
+        // The composed views are sized as their bitmaps are, from the larger width and height of
+        // the two images.
+        if (_image1 == null || _image2 == null) return;
+        int width = Math.Max(_image1.Width, _image2.Width);
+        int height = Math.Max(_image1.Height, _image2.Height);
+        ApplyZoomToImage(OverlayImage, width, height);
+        ApplyZoomToImage(DiffImage, width, height);
+        ApplyZoomToImage(SubtractImage, width, height);
+    }
 
-	private void ApplyZoomToImage(Image imageCtrl, ImageInfo? info)
-	{
-		if (info != null) ApplyZoomToImage(imageCtrl, info.Width, info.Height);
-	}
+    private void ApplyZoomToImage(Image imageCtrl, ImageInfo? info)
+    {
+        if (info != null) ApplyZoomToImage(imageCtrl, info.Width, info.Height);
+    }
 
-	private void ApplyZoomToImage(Image imageCtrl, int width, int height)
-	{
-		// The tolerance catches 1.0 reached by repeated multiply and divide, which may not land
-		// exactly on 1.
-		if (Math.Abs(_zoomLevel - 1.0) < 0.001)
-		{
-			imageCtrl.Stretch = Stretch.Uniform;
-			// NaN clears any explicit size so Uniform stretch can fit the scroll viewer again.
-			imageCtrl.Width = double.NaN;
-			imageCtrl.Height = double.NaN;
-		}
-		else
-		{
-			imageCtrl.Stretch = Stretch.Fill;
-			// Explicit pixel size with Fill, e.g. an 800x600 image at 1.25 becomes 1000x750.
-			imageCtrl.Width = width * _zoomLevel;
-			imageCtrl.Height = height * _zoomLevel;
-		}
-	}
+    private void ApplyZoomToImage(Image imageCtrl, int width, int height)
+    {
+        // The tolerance catches 1.0 reached by repeated multiply and divide, which may not land
+        // exactly on 1.
+        if (Math.Abs(_zoomLevel - 1.0) < 0.001)
+        {
+            imageCtrl.Stretch = Stretch.Uniform;
+            // NaN clears any explicit size so Uniform stretch can fit the scroll viewer again.
+            imageCtrl.Width = double.NaN;
+            imageCtrl.Height = double.NaN;
+        }
+        else
+        {
+            imageCtrl.Stretch = Stretch.Fill;
+            // Explicit pixel size with Fill, e.g. an 800x600 image at 1.25 becomes 1000x750.
+            imageCtrl.Width = width * _zoomLevel;
+            imageCtrl.Height = height * _zoomLevel;
+        }
+    }
 
-	// --- Status ---
+    // --- Status ---
 
-	private void UpdateStatus()
-	{
-		// Invariant culture keeps sizes and percentages in one format on every locale.
-		if (_image1 != null)
-		{
-			string info = $"1: {Path.GetFileName(_image1.FilePath)} ({_image1.Width.ToString(CultureInfo.InvariantCulture)}x{_image1.Height.ToString(CultureInfo.InvariantCulture)})";
-			File1Button.Content = info;
-			File1Button.IsEnabled = true;
-			ToolTipService.SetToolTip(File1Button, _image1.FilePath);
-		}
-		else
-		{
-			File1Button.Content = "Image 1: (none)";
-			File1Button.IsEnabled = false;
-			ToolTipService.SetToolTip(File1Button, null);
-		}
+    private void UpdateStatus()
+    {
+        // Invariant culture keeps sizes and percentages in one format on every locale.
+        if (_image1 != null)
+        {
+            string info = $"1: {Path.GetFileName(_image1.FilePath)} ({_image1.Width.ToString(CultureInfo.InvariantCulture)}x{_image1.Height.ToString(CultureInfo.InvariantCulture)})";
+            File1Button.Content = info;
+            File1Button.IsEnabled = true;
+            ToolTipService.SetToolTip(File1Button, _image1.FilePath);
+        }
+        else
+        {
+            File1Button.Content = "Image 1: (none)";
+            File1Button.IsEnabled = false;
+            ToolTipService.SetToolTip(File1Button, null);
+        }
 
-		if (_image2 != null)
-		{
-			string info = $"2: {Path.GetFileName(_image2.FilePath)} ({_image2.Width.ToString(CultureInfo.InvariantCulture)}x{_image2.Height.ToString(CultureInfo.InvariantCulture)})";
-			File2Button.Content = info;
-			File2Button.IsEnabled = true;
-			ToolTipService.SetToolTip(File2Button, _image2.FilePath);
-		}
-		else
-		{
-			File2Button.Content = "Image 2: (none)";
-			File2Button.IsEnabled = false;
-			ToolTipService.SetToolTip(File2Button, null);
-		}
+        if (_image2 != null)
+        {
+            string info = $"2: {Path.GetFileName(_image2.FilePath)} ({_image2.Width.ToString(CultureInfo.InvariantCulture)}x{_image2.Height.ToString(CultureInfo.InvariantCulture)})";
+            File2Button.Content = info;
+            File2Button.IsEnabled = true;
+            ToolTipService.SetToolTip(File2Button, _image2.FilePath);
+        }
+        else
+        {
+            File2Button.Content = "Image 2: (none)";
+            File2Button.IsEnabled = false;
+            ToolTipService.SetToolTip(File2Button, null);
+        }
 
-		var items = new List<string>();
-		if (_image1 != null && _image2 != null)
-			items.Add($"Diff: {_diffPercentage.ToString("F1", CultureInfo.InvariantCulture)}%");
-		items.Add($"Zoom: {(_zoomLevel * 100).ToString("F0", CultureInfo.InvariantCulture)}%");
-		if (AlignCheck.IsChecked == true)
-			items.Add($"Align: ({_alignment.Dx.ToString(CultureInfo.InvariantCulture)}, {_alignment.Dy.ToString(CultureInfo.InvariantCulture)})");
-		InfoLabel.Text = string.Join(" | ", items);
-	}
+        var items = new List<string>();
+        if (_image1 != null && _image2 != null)
+            items.Add($"Diff: {_diffPercentage.ToString("F1", CultureInfo.InvariantCulture)}%");
+        items.Add($"Zoom: {(_zoomLevel * 100).ToString("F0", CultureInfo.InvariantCulture)}%");
+        if (AlignCheck.IsChecked == true)
+            items.Add($"Align: ({_alignment.Dx.ToString(CultureInfo.InvariantCulture)}, {_alignment.Dy.ToString(CultureInfo.InvariantCulture)})");
+        InfoLabel.Text = string.Join(" | ", items);
+    }
 
-	// --- About ---
+    // --- About ---
 
-	private async void About_Click(object sender, RoutedEventArgs e)
-	{
-		string config = "Release";
-		string runtime = RuntimeInformation.FrameworkDescription;
-		var asm = Assembly.GetExecutingAssembly();
-		// The build time shown is the assembly file's last write time on disk.
-		DateTime buildDate = File.GetLastWriteTime(asm.Location);
-		string built = buildDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-		string gitHash = asm.GetCustomAttributes<AssemblyMetadataAttribute>()
-			.FirstOrDefault(a => a.Key == "GitCommit")?.Value ?? "unknown";
-		string gitBranch = asm.GetCustomAttributes<AssemblyMetadataAttribute>()
-			.FirstOrDefault(a => a.Key == "GitBranch")?.Value ?? "unknown";
+    private async void About_Click(object sender, RoutedEventArgs e)
+    {
+        string config = "Release";
+        string runtime = RuntimeInformation.FrameworkDescription;
+        var asm = Assembly.GetExecutingAssembly();
+        // The build time shown is the assembly file's last write time on disk.
+        DateTime buildDate = File.GetLastWriteTime(asm.Location);
+        string built = buildDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+        string gitHash = asm.GetCustomAttributes<AssemblyMetadataAttribute>()
+            .FirstOrDefault(a => a.Key == "GitCommit")?.Value ?? "unknown";
+        string gitBranch = asm.GetCustomAttributes<AssemblyMetadataAttribute>()
+            .FirstOrDefault(a => a.Key == "GitBranch")?.Value ?? "unknown";
 
-		var dialog = new ContentDialog
-		{
-			Title = "About TheRevealer",
-			Content = new StackPanel
-			{
-				Spacing = 8,
-				Children =
-				{
-					new TextBlock { Text = "TheRevealer", FontSize = 18, FontWeight = FontWeights.Bold },
-					new TextBlock { Text = "Version 0.2.0" },
-					new TextBlock { Text = "Visual image comparison tool with side-by-side, overlay, and pixel difference modes."},
-					new TextBlock { Text = "Developer: Jane Doe <jane.doe@studio.example>" },
-					new TextBlock { Text = "© 2026 Jane Doe", Foreground = (Brush)Application.Current.Resources["TextFillColorSecondaryBrush"] },
-					new TextBlock { Text = "License: MIT" },
-					new TextBlock
-					{
-						Text = $"Runtime: {runtime}\nConfig: {config}\nBuilt: {built}\nGit: {gitHash} ({gitBranch})",
-						FontSize = 11,
-						Foreground = (Brush)Application.Current.Resources["TextFillColorSecondaryBrush"],
-						IsTextSelectionEnabled = true,
-					},
-				}
-			},
-			CloseButtonText = "OK",
-			XamlRoot = this.Content.XamlRoot,
-		};
-		await dialog.ShowAsync();
-	}
+        var dialog = new ContentDialog
+        {
+            Title = "About TheRevealer",
+            Content = new StackPanel
+            {
+                Spacing = 8,
+                Children =
+                {
+                    new TextBlock { Text = "TheRevealer", FontSize = 18, FontWeight = FontWeights.Bold },
+                    new TextBlock { Text = "Version 0.2.0" },
+                    new TextBlock { Text = "Visual image comparison tool with side-by-side, overlay, and pixel difference modes."},
+                    new TextBlock { Text = "Developer: Jane Doe <jane.doe@studio.example>" },
+                    new TextBlock { Text = "© 2026 Jane Doe", Foreground = (Brush)Application.Current.Resources["TextFillColorSecondaryBrush"] },
+                    new TextBlock { Text = "License: MIT" },
+                    new TextBlock
+                    {
+                        Text = $"Runtime: {runtime}\nConfig: {config}\nBuilt: {built}\nGit: {gitHash} ({gitBranch})",
+                        FontSize = 11,
+                        Foreground = (Brush)Application.Current.Resources["TextFillColorSecondaryBrush"],
+                        IsTextSelectionEnabled = true,
+                    },
+                }
+            },
+            CloseButtonText = "OK",
+            XamlRoot = this.Content.XamlRoot,
+        };
+        await dialog.ShowAsync();
+    }
 
-	// --- Open in default viewer ---
+    // --- Open in default viewer ---
 
-	private void File1Button_Click(object sender, RoutedEventArgs e)
+    private void File1Button_Click(object sender, RoutedEventArgs e)
     {
         if (_doc1 != null) OpenInDefaultViewer(_doc1.FilePath);
     }
@@ -620,31 +620,31 @@ public sealed partial class MainWindow : Window
     // --- Drag and drop ---
 
     private void Content_DragOver(object sender, DragEventArgs e)
-	{
-		if (e.DataView.Contains(StandardDataFormats.StorageItems))
-			e.AcceptedOperation = DataPackageOperation.Copy;
-	}
+    {
+        if (e.DataView.Contains(StandardDataFormats.StorageItems))
+            e.AcceptedOperation = DataPackageOperation.Copy;
+    }
 
-	private async void Content_Drop(object sender, DragEventArgs e)
-	{
-		if (!e.DataView.Contains(StandardDataFormats.StorageItems))
-			return;
+    private async void Content_Drop(object sender, DragEventArgs e)
+    {
+        if (!e.DataView.Contains(StandardDataFormats.StorageItems))
+            return;
 
-		var items = await e.DataView.GetStorageItemsAsync();
-		// With two or more items only the first two are used; the rest are ignored.
-		if (items.Count >= 2)
-		{
-			await LoadDocumentAsync(1, items[0].Path);
-			await LoadDocumentAsync(2, items[1].Path);
-		}
-		else if (items.Count == 1)
-		{
-			// A single file goes to slot 1 when dropped on the left half of the pivot, otherwise
-			// to slot 2.
-			var point = e.GetPosition(sender as UIElement);
-			double centerX = (sender as FrameworkElement)!.ActualWidth / 2;
-			int slot = point.X < centerX ? 1 : 2;
-			await LoadDocumentAsync(slot, items[0].Path);
-		}
-	}
+        var items = await e.DataView.GetStorageItemsAsync();
+        // With two or more items only the first two are used; the rest are ignored.
+        if (items.Count >= 2)
+        {
+            await LoadDocumentAsync(1, items[0].Path);
+            await LoadDocumentAsync(2, items[1].Path);
+        }
+        else if (items.Count == 1)
+        {
+            // A single file goes to slot 1 when dropped on the left half of the pivot, otherwise
+            // to slot 2.
+            var point = e.GetPosition(sender as UIElement);
+            double centerX = (sender as FrameworkElement)!.ActualWidth / 2;
+            int slot = point.X < centerX ? 1 : 2;
+            await LoadDocumentAsync(slot, items[0].Path);
+        }
+    }
 }

@@ -5,11 +5,11 @@ namespace TheRevealer.Models;
 /// </summary>
 public sealed partial class ImageInfo
 {
-    public int TotalPages { get; set; } = 1;
-    public int CurrentPage { get; set; }
+	public int TotalPages { get; set; } = 1;
+	public int CurrentPage { get; set; }
 
-    /// <summary>
-    /// Set elsewhere; nothing here reads it.
-    /// </summary>
-    public bool Rendered { get; set; }
+	/// <summary>
+	/// Set elsewhere; nothing here reads it.
+	/// </summary>
+	public bool Rendered { get; set; }
 }

@@ -6,23 +6,23 @@ namespace TheRevealer.Services;
 /// </summary>
 public sealed partial class DocumentLoader
 {
-    public string FilePath => _filepath!;
-    public bool IsPdf => _pdfDoc != null;
+	public string FilePath => _filepath!;
+	public bool IsPdf => _pdfDoc != null;
 
-    // Maximum allowed file size for raster image loading (256 MB).
-    // Prevents OOM on extremely large files.
-    private const long MaxRasterFileSizeBytes = 256 * 1024 * 1024;
+	// Maximum allowed file size for raster image loading (256 MB).
+	// Prevents OOM on extremely large files.
+	private const long MaxRasterFileSizeBytes = 256 * 1024 * 1024;
 
-    private static void ValidateRasterFileSize(string filepath)
-    {
-        var info = new FileInfo(filepath);
-        if (info.Length > MaxRasterFileSizeBytes)
-        {
-            // Sizes are reported in whole megabytes, rounded down, so a 300.9 MB file is shown as
-            // 300 MB.
-            throw new IOException(
-                $"File is too large ({info.Length / (1024 * 1024)} MB). " +
-                $"Maximum supported raster image size is {MaxRasterFileSizeBytes / (1024 * 1024)} MB.");
-        }
-    }
+	private static void ValidateRasterFileSize(string filepath)
+	{
+		var info = new FileInfo(filepath);
+		if (info.Length > MaxRasterFileSizeBytes)
+		{
+			// Sizes are reported in whole megabytes, rounded down, so a 300.9 MB file is shown as
+			// 300 MB.
+			throw new IOException(
+				$"File is too large ({info.Length / (1024 * 1024)} MB). " +
+				$"Maximum supported raster image size is {MaxRasterFileSizeBytes / (1024 * 1024)} MB.");
+		}
+	}
 }
