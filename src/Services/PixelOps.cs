@@ -62,10 +62,9 @@ public static class PixelOps
 					int iB = ayB * pxBytesB + axB * 4;
 					// Weighted blend per channel: A=200, B=100 at 0.5 gives 150. Alpha is forced
 					// opaque where both images cover.
-					double alpha = opacityA;
-					row[off + 2] = (byte)(pxA[iA + 2] * alpha + pxB[iB + 2] * (1.0 - alpha));
-					row[off + 1] = (byte)(pxA[iA + 1] * alpha + pxB[iB + 1] * (1.0 - alpha));
-					row[off + 0] = (byte)(pxA[iA] * alpha + pxB[iB] * (1.0 - alpha));
+					row[off + 2] = (byte)(pxA[iA + 2] * opacityA + pxB[iB + 2] * (1.0 - opacityA));
+					row[off + 1] = (byte)(pxA[iA + 1] * opacityA + pxB[iB + 1] * (1.0 - opacityA));
+					row[off + 0] = (byte)(pxA[iA] * opacityA + pxB[iB] * (1.0 - opacityA));
 					row[off + 3] = 255;
 				}
 				else if (inA)
@@ -129,11 +128,11 @@ public static class PixelOps
 			{
 				int axA = x;
 				int axB = x - offset.Dx;
-				int inA = ayA < imageA.Height && axA >= 0 && axA < imageA.Width ? 1 : 0;
-				int inB = ayB >= 0 && ayB < imageB.Height && axB >= 0 && axB < imageB.Width ? 1 : 0;
+				bool inA = ayA < imageA.Height && axA >= 0 && axA < imageA.Width;
+				bool inB = ayB >= 0 && ayB < imageB.Height && axB >= 0 && axB < imageB.Width;
 
 				int off = x * 4;
-				if (inA == 1 && inB == 1)
+				if (inA && inB)
 				{
 					int iA = ayA * pxBytesA + axA * 4;
 					int iB = ayB * pxBytesB + axB * 4;
@@ -162,7 +161,7 @@ public static class PixelOps
 						row[off + 3] = 255;
 					}
 				}
-				else if (inA == 1)
+				else if (inA)
 				{
 					row[off] = highlightB;
 					row[off + 1] = highlightG;
@@ -170,7 +169,7 @@ public static class PixelOps
 					row[off + 3] = 255;
 					diff++;
 				}
-				else if (inB == 1)
+				else if (inB)
 				{
 					row[off] = highlightB;
 					row[off + 1] = highlightG;
@@ -184,7 +183,7 @@ public static class PixelOps
 		}
 
 		result.Invalidate();
-		return (result, total > 0 ? (double)diff * 100.0 / total : 0.0);
+		return (result, total > 0 ? diff * 100.0 / total : 0.0);
 	}
 
 	/// <summary>
@@ -220,11 +219,11 @@ public static class PixelOps
 			{
 				int axA = x;
 				int axB = x - offset.Dx;
-				int inA = ayA < imageA.Height && axA >= 0 && axA < imageA.Width ? 1 : 0;
-				int inB = ayB >= 0 && ayB < imageB.Height && axB >= 0 && axB < imageB.Width ? 1 : 0;
+				bool inA = ayA < imageA.Height && axA >= 0 && axA < imageA.Width;
+				bool inB = ayB >= 0 && ayB < imageB.Height && axB >= 0 && axB < imageB.Width;
 
 				int off = x * 4;
-				if (inA == 1 && inB == 1)
+				if (inA && inB)
 				{
 					int iA = ayA * pxBytesA + axA * 4;
 					int iB = ayB * pxBytesB + axB * 4;
@@ -237,7 +236,7 @@ public static class PixelOps
 					row[off] = (byte)(avgB == 0 ? 255 : Math.Min(255, bA * 255 / avgB));
 					row[off + 3] = 255;
 				}
-				else if (inA == 1)
+				else if (inA)
 				{
 					int iA = ayA * pxBytesA + axA * 4;
 					row[off] = pxA[iA];
@@ -245,7 +244,7 @@ public static class PixelOps
 					row[off + 2] = pxA[iA + 2];
 					row[off + 3] = pxA[iA + 3];
 				}
-				else if (inB == 1)
+				else if (inB)
 				{
 					int iB = ayB * pxBytesB + axB * 4;
 					row[off] = pxB[iB];
