@@ -354,9 +354,8 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        // The final argument 64 is passed on to the aligner as it stands.
         _alignment = ImageAligner.Compute(px1, _image1.Width, _image1.Height,
-            px2, _image2.Width, _image2.Height, 64);
+            px2, _image2.Width, _image2.Height);
     }
 
     // --- Computed views ---

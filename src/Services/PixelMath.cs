@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 namespace TheRevealer.Services;
 
@@ -163,7 +162,6 @@ public static class PixelMath
         // Clamped so both weights stay in 0..1 and each blended channel stays within a byte.
         opacity = Math.Clamp(opacity, 0.0, 1.0);
         double invOpacity = 1.0 - opacity;
-        double alpha2 = opacity;
 
         var p1Size = w1 * h1 * 4;
         var p2Size = w2 * h2 * 4;
@@ -200,9 +198,9 @@ public static class PixelMath
                     byte r2 = p2[idx2 + 2];
 
                     // The cast truncates: 100*0.5 + 201*0.5 = 150.5 becomes 150.
-                    output[outIdx] = (byte)(b1 * invOpacity + b2 * alpha2);
-                    output[outIdx + 1] = (byte)(g1 * invOpacity + g2 * alpha2);
-                    output[outIdx + 2] = (byte)(r1 * invOpacity + r2 * alpha2);
+                    output[outIdx] = (byte)(b1 * invOpacity + b2 * opacity);
+                    output[outIdx + 1] = (byte)(g1 * invOpacity + g2 * opacity);
+                    output[outIdx + 2] = (byte)(r1 * invOpacity + r2 * opacity);
                     output[outIdx + 3] = 255;
                 }
             }
